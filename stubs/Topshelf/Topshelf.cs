@@ -38,7 +38,7 @@ public static class HostFactory
 public class HostConfigurator
 {
     private readonly List<Func<ServiceControl>> _services = new List<Func<ServiceControl>>();
-    private string _name, _displayName, _description, _account = "the current user";
+    private string _name, _displayName, _description, _account;
     private ILogger _log;
 
     public void Service<T>() where T : class, ServiceControl, new() => _services.Add(() => new T());
