@@ -5,15 +5,16 @@ public record Result(int ExitCode, string[] Output, string[] Logged);
 
 public static class Run
 {
-    // Runs a built program with mono, in a terminal through script so that Control+C reaches it, and
-    // reads only what this run added to the day's log file, which every run appends to.
+    // Runs a built program with mono, in a terminal through script so that Control+C reaches it (exec:
+    // a shell left between would get the SIGINT too and end with 130), and reads only what this run
+    // added to the day's log file, which every run appends to.
     public static Result Mono(string part, string exe, string log, int controlCAfterMs = 0)
     {
         log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "InstallerDemo", "logs", $"{log}{DateTime.Now:yyyyMMdd}.txt");
         var before = File.Exists(log) ? new FileInfo(log).Length : 0;
         var bin = AppContext.BaseDirectory;
         exe = Path.GetFullPath(Path.Combine(bin, "../../../..", part, "bin", new DirectoryInfo(bin).Parent!.Name, "net48", exe));
-        var info = new ProcessStartInfo("script", $"-qfec \"mono '{exe}'\" /dev/null") { RedirectStandardInput = true, RedirectStandardOutput = true };
+        var info = new ProcessStartInfo("script", $"-qfec \"exec mono '{exe}'\" /dev/null") { RedirectStandardInput = true, RedirectStandardOutput = true };
         info.Environment["NO_COLOR"] = "1";
         using var process = Process.Start(info)!;
         var output = process.StandardOutput.ReadToEndAsync();
