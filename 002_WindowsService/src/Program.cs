@@ -24,8 +24,7 @@ class Program
             // Blocks until the host exits and returns a TopshelfExitCode.
             var rc = HostFactory.Run(x =>
             {
-                x.Service<DummyService>();
-                x.Service<UpdaterService>();
+                x.Service<InstallerDemoService>();
                 x.RunAsLocalSystem();
                 x.SetServiceName("InstallerDemo_Debug");
                 x.SetDescription("Windows service for InstallerDemo App (Debug)");
@@ -49,4 +48,16 @@ class Program
             Log.CloseAndFlush();
         }
     }
+}
+
+// Topshelf hosts one service (a second x.Service<T>() replaces the first): this one runs both.
+class InstallerDemoService : ServiceControl
+{
+    private readonly DummyService _dummy = new DummyService();
+    private readonly UpdaterService _updater = new UpdaterService();
+
+    public bool Start(HostControl hostControl) => _dummy.Start(hostControl) && _updater.Start(hostControl);
+
+    // &, so that both stop.
+    public bool Stop(HostControl hostControl) => _updater.Stop(hostControl) & _dummy.Stop(hostControl);
 }

@@ -1,8 +1,7 @@
 // Stand-in for the Topshelf service host and its Serilog extension, which no registry here serves:
-// only the members that 002_WindowsService calls. It hosts the services from the console until
-// Control+C, as a service started from a console would run.
+// only the members that 002_WindowsService calls. It hosts the service from the console until
+// Control+C.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using Serilog;
 
@@ -37,11 +36,11 @@ public static class HostFactory
 
 public class HostConfigurator
 {
-    private readonly List<Func<ServiceControl>> _services = new List<Func<ServiceControl>>();
+    private Func<ServiceControl> _service;
     private string _name, _displayName, _description, _account;
     private ILogger _log;
 
-    public void Service<T>() where T : class, ServiceControl, new() => _services.Add(() => new T());
+    public void Service<T>() where T : class, ServiceControl, new() => _service = () => new T();
 
     public void RunAsLocalSystem() => _account = "LocalSystem";
 
@@ -56,37 +55,28 @@ public class HostConfigurator
     internal TopshelfExitCode Run()
     {
         var hostControl = new HostControl();
-        var started = new List<ServiceControl>();
+        var service = _service();
         using var stopRequested = new ManualResetEvent(false);
         ConsoleCancelEventHandler onCancel = (sender, e) =>
         {
-            // Cancelled so that the process lives on to stop the services.
+            // Cancelled so that the process lives on to stop the service.
             e.Cancel = true;
             stopRequested.Set();
         };
         Console.CancelKeyPress += onCancel;
         try
         {
-            foreach (var create in _services)
+            if (!service.Start(hostControl))
             {
-                var service = create();
-                if (!service.Start(hostControl))
-                {
-                    return TopshelfExitCode.StartServiceFailed;
-                }
-                started.Add(service);
+                return TopshelfExitCode.StartServiceFailed;
             }
             _log?.Information("The {Name} service ({DisplayName}: {Description}) is running as {Account}; press Control+C to stop", _name, _displayName, _description, _account);
             stopRequested.WaitOne();
+            service.Stop(hostControl);
         }
         finally
         {
             Console.CancelKeyPress -= onCancel;
-            started.Reverse();
-            foreach (var service in started)
-            {
-                service.Stop(hostControl);
-            }
         }
         _log?.Information("The {Name} service stopped", _name);
         return TopshelfExitCode.Ok;
