@@ -5,9 +5,8 @@ public record Result(int ExitCode, string[] Output, string[] Logged);
 
 public static class Run
 {
-    // Runs a built program with mono, in a terminal through script so that Control+C reaches it (exec:
-    // a shell left between would get the SIGINT too and end with 130), and reads only what this run
-    // added to the day's log file, which every run appends to.
+    // Runs a built program with mono in a terminal through script, for Control+C (exec: a shell left
+    // between would end with 130), and reads only this run's lines of the day's log file.
     public static Result Mono(string part, string exe, string log, int controlCAfterMs = 0)
     {
         log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "InstallerDemo", "logs", $"{log}{DateTime.Now:yyyyMMdd}.txt");
@@ -48,7 +47,7 @@ public class AppTests
     }
 }
 
-// One run of the service for all its tests, stopped with Control+C after UpdaterService's second tick.
+// One run of the service, stopped with Control+C after UpdaterService's second tick.
 public class ServiceRun
 {
     public readonly Result Result = Run.Mono("002_WindowsService", "WindowsService.exe", "servicelogs", 33000);
@@ -88,5 +87,22 @@ public class ServiceTests : IClassFixture<ServiceRun>
         Assert.Equal(2, _run.Output.Count(l => l.EndsWith(executing)));
         Assert.Equal(2, _run.Logged.Count(l => l.EndsWith(executing)));
         Assert.Equal(2, _run.Output.Count(l => l.EndsWith("started with: /silentall -nofreqcheck")));
+    }
+
+    [Fact]
+    public void UpdaterService_LogsAMissingUpdaterAndRunsOn()
+    {
+        var updater = "/Program Files (x86)/Dummy/InstallerDemo/InstallerDemoUpdater.exe";
+        File.Move(updater, updater + "~");
+        try
+        {
+            var run = Run.Mono("002_WindowsService", "WindowsService.exe", "servicelogs", 3000);
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains(run.Logged, l => l.Contains(" [ERR] Failed to start the updater."));
+        }
+        finally
+        {
+            File.Move(updater + "~", updater);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Threading;
 using Serilog;
@@ -18,12 +19,20 @@ internal class UpdaterService : ServiceControl
         Log.Debug("v4 Executing process normally. Filename: {0}", filename);
         // Disposing frees only the Process object; the updater keeps running and is not waited
         // for.
-        using (var process = new Process())
+        try
         {
-            process.StartInfo.FileName = filename;
-            process.StartInfo.UseShellExecute = true;
-            process.StartInfo.Arguments = "/silentall -nofreqcheck";
-            process.Start();
+            using (var process = new Process())
+            {
+                process.StartInfo.FileName = filename;
+                process.StartInfo.UseShellExecute = true;
+                process.StartInfo.Arguments = "/silentall -nofreqcheck";
+                process.Start();
+            }
+        }
+        catch (Exception ex)
+        {
+            // Left on the timer's thread, it would end the whole service.
+            Log.Error(ex, "Failed to start the updater. Filename: {0}", filename);
         }
     }
 
