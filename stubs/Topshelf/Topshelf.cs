@@ -36,11 +36,11 @@ public static class HostFactory
 
 public class HostConfigurator
 {
-    private Func<ServiceControl> _service;
+    private ServiceControl _service;
     private string _name, _displayName, _description, _account;
     private ILogger _log;
 
-    public void Service<T>() where T : class, ServiceControl, new() => _service = () => new T();
+    public void Service<T>() where T : class, ServiceControl, new() => _service = new T();
 
     public void RunAsLocalSystem() => _account = "LocalSystem";
 
@@ -55,7 +55,6 @@ public class HostConfigurator
     internal TopshelfExitCode Run()
     {
         var hostControl = new HostControl();
-        var service = _service();
         using var stopRequested = new ManualResetEvent(false);
         ConsoleCancelEventHandler onCancel = (sender, e) =>
         {
@@ -66,13 +65,13 @@ public class HostConfigurator
         Console.CancelKeyPress += onCancel;
         try
         {
-            if (!service.Start(hostControl))
+            if (!_service.Start(hostControl))
             {
                 return TopshelfExitCode.StartServiceFailed;
             }
             _log?.Information("The {Name} service ({DisplayName}: {Description}) is running as {Account}; press Control+C to stop", _name, _displayName, _description, _account);
             stopRequested.WaitOne();
-            service.Stop(hostControl);
+            _service.Stop(hostControl);
         }
         finally
         {
