@@ -38,7 +38,6 @@ internal class UpdaterService : ServiceControl
 
     public bool Start(HostControl hostControl)
     {
-        // First tick after 20 ms, then every 30,000 ms.
         _timer = new Timer(Update, null, 20, 30000); // check every 30s
         return true;
     }
